@@ -1,0 +1,7 @@
+namespace AldeTec.Modelo
+{
+    public class ImagenByte
+    {
+        public byte[] img { get; set; }
+    }
+}

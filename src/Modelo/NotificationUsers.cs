@@ -1,0 +1,25 @@
+namespace AldeTec.Modelo
+{
+    public class NotificationUsers
+    {
+        public body message { get; set; }
+    }
+    public class body
+    {
+        public string token { get; set; }
+        public datas2 android { get; set; }
+    }
+
+    public class datas
+    {
+        public string image { get; set; }
+        public string title { get; set; }
+        public string body { get; set; }
+    }
+
+    public class datas2
+    {
+        public datas notification { get; set; }
+
+    }
+}
