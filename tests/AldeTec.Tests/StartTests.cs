@@ -1,54 +1,43 @@
 using System;
 using System.Net;
-using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.Mvc.Testing;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace AldeTec.Tests
 {
-    public class StartTests : IClassFixture<WebApplicationFactory<Program>>
+    [Collection("app")]
+    public class StartTests
     {
-        private readonly HttpClient client;
+        private readonly AppFixture app;
 
-        public StartTests(WebApplicationFactory<Program> factory) => client = factory.CreateClient();
-
-        private Task<HttpResponseMessage> Post(string url, string json) =>
-            client.PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json"));
+        public StartTests(AppFixture app) => this.app = app;
 
         [Fact]
         public async Task LoginAnswersOkTest()
         {
-            var response = await Post("api/login", "{\"user\":\"a\",\"pass\":\"b\"}");
-            Assert.Equal("OK TEST", await response.Content.ReadAsStringAsync());
+            Assert.Equal("OK TEST", (await app.Post("api/login", new { user = "a", pass = "b" })).Body);
         }
 
         [Fact]
         public async Task WeatherForecastAnswersFive()
         {
-            var body = JArray.Parse(await client.GetStringAsync("/WeatherForecast"));
-            Assert.Equal(5, body.Count);
+            Assert.Equal(5, JArray.Parse(await app.Client.GetStringAsync("/WeatherForecast")).Count);
         }
 
         [Fact]
         public async Task DetectImgJudgesTheImage()
         {
-            var ok = await Post("api/detectimg", "{\"img\":\"AAEC\"}");
-            Assert.Equal("TRUE", await ok.Content.ReadAsStringAsync());
-
-            var none = await Post("api/detectimg", "{}");
-            Assert.Equal(HttpStatusCode.BadRequest, none.StatusCode);
+            var image = new { img = new byte[] { 1, 2, 3 } };
+            Assert.Equal((HttpStatusCode.OK, "TRUE"), await app.Post("api/detectimg", image));
+            Assert.Equal(HttpStatusCode.BadRequest, (await app.Post("api/detectimg")).Status);
 
             Environment.SetEnvironmentVariable("VISION_SAFESEARCH", "Adult=Possible");
             try
             {
-                var adult = await Post("api/detectimg", "{\"img\":\"AAEC\"}");
-                Assert.Equal(HttpStatusCode.BadRequest, adult.StatusCode);
-                Assert.Contains("contenido Adulto", await adult.Content.ReadAsStringAsync());
+                var adult = await app.Post("api/detectimg", image);
+                Assert.Equal(HttpStatusCode.BadRequest, adult.Status);
+                Assert.Contains("contenido Adulto", adult.Body);
             }
             finally
             {
