@@ -849,8 +849,10 @@ namespace AldeTec.Procesos
 
         public void EnviaNotificacion(String pu_fk,String titulo, String cuerpo, String tipo, String imagen,String usr)
         {
+            bool conexionPropia = conecta == null;
             try
             {
+                if (conexionPropia) { conecta = new conexionPosgresql(); conecta.OPEN_CONEXION(); }
                 string gt = GetAccessToken();
                 string[] tokenArray = recupera_tokens(pu_fk, tipo ,usr);
 
@@ -868,7 +870,7 @@ namespace AldeTec.Procesos
                     data2.notification = data;
                     objeto1.message.android = data2;
                     JSON = Newtonsoft.Json.JsonConvert.SerializeObject(objeto1);
-                    var client = new RestClient("https://fcm.googleapis.com/v1/projects/YOUR_FIREBASE_PROJECT_ID/messages:send");
+                    var client = new RestClient(Environment.GetEnvironmentVariable("FCM_URL") ?? "https://fcm.googleapis.com/v1/projects/YOUR_FIREBASE_PROJECT_ID/messages:send");
                     client.Timeout = 15000;
                     var request = new RestRequest(Method.POST);
                     request.AddHeader("content-type", "application/json");
@@ -883,7 +885,7 @@ namespace AldeTec.Procesos
             {
 
             }
-
+            if (conexionPropia) conecta._conexion.Close();
         }
 
         public string[] recupera_tokens(String pu_fk,String tipo,String usr)

@@ -1,17 +1,21 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using PushServer;
 using Xunit;
 
 namespace AldeTec.Tests
 {
-    // One program for all the tests, which share one database and so run one at a time.
+    // One program for all the tests, which share one database and so run one at a time; the push
+    // stand-in runs beside it, its google_service.json beside the program, and FCM_URL points at it.
     [CollectionDefinition("app")]
     public class AppCollection : ICollectionFixture<AppFixture> { }
 
@@ -19,8 +23,21 @@ namespace AldeTec.Tests
     {
         public readonly WebApplicationFactory<Program> Factory = new WebApplicationFactory<Program>();
         public readonly HttpClient Client;
+        private readonly WebApplication push;
 
-        public AppFixture() => Client = Factory.CreateClient();
+        public AppFixture()
+        {
+            push = PushStandIn.Start(Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "google_service.json"), "http://127.0.0.1:0");
+            Environment.SetEnvironmentVariable("FCM_URL", push.Urls.First() + "/v1/projects/stand-in/messages:send");
+            Client = Factory.CreateClient();
+        }
+
+        // The messages that the push stand-in has accepted.
+        public async Task<JArray> Sent()
+        {
+            using var http = new HttpClient();
+            return JArray.Parse(await http.GetStringAsync(push.Urls.First() + "/v1/projects/stand-in/messages"));
+        }
 
         public async Task<(HttpStatusCode Status, string Body)> Post(string url, object body = null, string header = null, string value = null)
         {
@@ -69,6 +86,10 @@ namespace AldeTec.Tests
         public async Task<JToken> One(int ide, string user) =>
             (await Get("api/consulta/publicaciones_unique/" + ide, "usr", user)).Single();
 
-        public void Dispose() => Factory.Dispose();
+        public void Dispose()
+        {
+            Factory.Dispose();
+            push.StopAsync().Wait();
+        }
     }
 }
