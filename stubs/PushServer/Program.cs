@@ -48,7 +48,7 @@ namespace PushServer
                 var message = JsonNode.Parse(await new StreamReader(request.Body).ReadToEndAsync())?["message"];
                 if (string.IsNullOrEmpty((string)message?["token"]))
                     return Results.BadRequest(new { error = "message.token is required" });
-                sent.Enqueue(message.DeepClone());
+                sent.Enqueue(message);
                 return Results.Json(new { name = $"projects/{project}/messages/{sent.Count}" });
             });
 
