@@ -43,7 +43,7 @@ namespace AldeTec.Tests
         {
             var request = new HttpRequestMessage(HttpMethod.Post, url)
             {
-                Content = new StringContent(body is string text ? text : JsonConvert.SerializeObject(body ?? new { }), Encoding.UTF8, "application/json")
+                Content = new StringContent(JsonConvert.SerializeObject(body ?? new { }), Encoding.UTF8, "application/json")
             };
             if (header != null) request.Headers.Add(header, value);
             var response = await Client.SendAsync(request);
