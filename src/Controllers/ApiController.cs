@@ -125,7 +125,7 @@ namespace AldeTec.Controllers
         public IActionResult inboxupdate(string id_sms, [FromHeader] String token)
         {
             clsProcesosProyectoTesis tesis = new clsProcesosProyectoTesis();
-            tesis.UpdateNotificacionLeido(id_sms);
+            tesis.UpdateNotificacionLeido(id_sms, token);
             if (tesis.estado == true)
             {
                 return Ok(JsonConvert.SerializeObject(tesis));
@@ -141,7 +141,7 @@ namespace AldeTec.Controllers
         public IActionResult removeinbox(string id_sms, [FromHeader] String token)
         {
             clsProcesosProyectoTesis tesis = new clsProcesosProyectoTesis();
-            tesis.removeNotifica(id_sms);
+            tesis.removeNotifica(id_sms, token);
             if (tesis.estado == true)
             {
                 return Ok(JsonConvert.SerializeObject(tesis));
@@ -158,7 +158,7 @@ namespace AldeTec.Controllers
         public IActionResult removepublicacion(string ide, [FromHeader] String token)
         {
             clsProcesosProyectoTesis tesis = new clsProcesosProyectoTesis();
-            tesis.removePublicacion(ide);
+            tesis.removePublicacion(ide, token);
             if (tesis.estado == true)
             {
                 return Ok(JsonConvert.SerializeObject(tesis));

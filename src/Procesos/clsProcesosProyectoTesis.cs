@@ -950,7 +950,7 @@ namespace AldeTec.Procesos
            
         }
 
-        public void UpdateNotificacionLeido(String id_sms)
+        public void UpdateNotificacionLeido(String id_sms, String token)
         {
             try
             {
@@ -962,6 +962,7 @@ namespace AldeTec.Procesos
                 }
                 else
                 {
+                    VALIDA_PROPIETARIO("select ide from inbox where ide = @ide and usr_id_inbox = (select ide from userstesis where tokenv = @token)", id_sms, token);
                     string sql = @"UPDATE inbox SET leido = 'S' WHERE ide = @id_sms";
                     _sqlcommand = new NpgsqlCommand(sql, conecta._conexion);
                     AgregaParametro(_sqlcommand, "id_sms", id_sms);
@@ -979,7 +980,7 @@ namespace AldeTec.Procesos
             GC.Collect();
         }
 
-        public void removeNotifica(String id_sms)
+        public void removeNotifica(String id_sms, String token)
         {
             try
             {
@@ -991,6 +992,7 @@ namespace AldeTec.Procesos
                 }
                 else
                 {
+                    VALIDA_PROPIETARIO("select ide from inbox where ide = @ide and usr_id_inbox = (select ide from userstesis where tokenv = @token)", id_sms, token);
                     string sql = @"delete from inbox WHERE ide = @id_sms";
                     _sqlcommand = new NpgsqlCommand(sql, conecta._conexion);
                     AgregaParametro(_sqlcommand, "id_sms", id_sms);
@@ -1008,7 +1010,7 @@ namespace AldeTec.Procesos
             GC.Collect();
         }
 
-        public void removePublicacion(String ide)
+        public void removePublicacion(String ide, String token)
         {
             try
             {
@@ -1020,6 +1022,7 @@ namespace AldeTec.Procesos
                 }
                 else
                 {
+                    VALIDA_PROPIETARIO("select ide from publicaciones where ide = @ide and usr_id = (select ide from userstesis where tokenv = @token)", ide, token);
                     string sql = @" delete from publicaciones_fotos where id_fk = @ide; " +
                         
 
@@ -1048,6 +1051,18 @@ namespace AldeTec.Procesos
             }
             conecta._conexion.Close();
             GC.Collect();
+        }
+
+        // Fails unless sql finds the row @ide owned by the user whose login token is @token.
+        private void VALIDA_PROPIETARIO(string sql, string ide, string token)
+        {
+            _sqlcommand = new NpgsqlCommand(sql, conecta._conexion);
+            AgregaParametro(_sqlcommand, "ide", ide);
+            AgregaParametro(_sqlcommand, "token", token);
+            if (_sqlcommand.ExecuteScalar() == null)
+            {
+                throw new UnauthorizedAccessException("Token invalido");
+            }
         }
 
         private static void AgregaParametro(NpgsqlCommand comando, string nombre, object valor)

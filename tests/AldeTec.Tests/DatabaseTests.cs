@@ -107,33 +107,42 @@ namespace AldeTec.Tests
         [Fact]
         public async Task InboxReadThenRemoved()
         {
-            var (author, _) = await app.NewUser();
-            var (reader, _) = await app.NewUser();
+            var (author, login) = await app.NewUser();
+            var (reader, readerLogin) = await app.NewUser();
             var ide = await app.Publish(author, "Inbox " + author, "Eventos", Photo1);
             await app.Post("api/publicacionDET", new { ID_FK = ide.ToString(), COMNENTARIO = "hola", USR = reader });
             var row = (await app.Get("api/consulta/inbox/" + author)).First(r => (int)r["id_fk"] == ide);
             Assert.Equal("N", (string)row["leido"]);
             var unread = (int)(await app.One(ide, author))["sms_alerta"];
 
-            Assert.Equal(HttpStatusCode.OK, (await app.Post("api/inboxupdate/" + row["ide"])).Status);
+            // Only the inbox's owner, by their login token, marks or removes its rows.
+            Assert.Equal(HttpStatusCode.BadRequest, (await app.Post("api/inboxupdate/" + row["ide"], null, "token", (string)readerLogin["token"])).Status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await app.Post("api/removeinbox/" + row["ide"], null, "token", (string)readerLogin["token"])).Status);
+            Assert.Equal(unread, (int)(await app.One(ide, author))["sms_alerta"]);
+
+            Assert.Equal(HttpStatusCode.OK, (await app.Post("api/inboxupdate/" + row["ide"], null, "token", (string)login["token"])).Status);
             Assert.Equal("S", (string)(await app.Get("api/consulta/inbox/" + author)).First(r => (int)r["ide"] == (int)row["ide"])["leido"]);
             Assert.Equal(unread - 1, (int)(await app.One(ide, author))["sms_alerta"]);
 
-            Assert.Equal(HttpStatusCode.OK, (await app.Post("api/removeinbox/" + row["ide"])).Status);
+            Assert.Equal(HttpStatusCode.OK, (await app.Post("api/removeinbox/" + row["ide"], null, "token", (string)login["token"])).Status);
             Assert.DoesNotContain(await app.Get("api/consulta/inbox/" + author), r => (int)r["ide"] == (int)row["ide"]);
         }
 
         [Fact]
         public async Task RemovePublicationWithItsRows()
         {
-            var (author, _) = await app.NewUser();
-            var (fan, _) = await app.NewUser();
+            var (author, login) = await app.NewUser();
+            var (fan, fanLogin) = await app.NewUser();
             var ide = await app.Publish(author, "Borrar " + author, "Otros", Photo1, Photo2);
             await app.Post("api/publicacionDET", new { ID_FK = ide.ToString(), COMNENTARIO = "x", USR = fan });
             await app.Post("api/publicacionMG", new { ID_FK = ide.ToString(), USR = fan }, "TIPO", "I");
             await app.Post("api/PostFavorito", new { ID_FK = ide.ToString(), USR = fan }, "TIPO", "I");
 
-            Assert.Equal(HttpStatusCode.OK, (await app.Post("api/removepublicacion/" + ide)).Status);
+            // Only the author, by their login token, removes it.
+            Assert.Equal(HttpStatusCode.BadRequest, (await app.Post("api/removepublicacion/" + ide, null, "token", (string)fanLogin["token"])).Status);
+            Assert.Equal(ide, (int)(await app.One(ide, author))["ide"]);
+
+            Assert.Equal(HttpStatusCode.OK, (await app.Post("api/removepublicacion/" + ide, null, "token", (string)login["token"])).Status);
             Assert.DoesNotContain(await app.Get("api/consulta/publicaciones/" + author), p => (int)p["ide"] == ide);
             Assert.Empty(await app.Get("api/consulta/comentario/" + ide));
             Assert.Empty(await app.Get("api/consulta/Getfavoritos/" + fan));
