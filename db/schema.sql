@@ -1,5 +1,8 @@
 -- The database jahamina that src/Procesos uses: tables, views, functions and the seeded categories.
 
+-- crypt() and gen_salt() for the salted password hashes.
+create extension if not exists pgcrypto;
+
 create table usersTesis (
     ide serial primary key,
     nombre text not null unique,

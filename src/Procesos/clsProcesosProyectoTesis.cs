@@ -689,7 +689,7 @@ namespace AldeTec.Procesos
                         stream.CopyTo(fileStream);
                     }
 
-                    string sql = @"insert into usersTesis(nombre,pass,email,id_rol,foto) values(@nombre,MD5(@pass),@email,@rol,@foto)";
+                    string sql = @"insert into usersTesis(nombre,pass,email,id_rol,foto) values(@nombre,crypt(@pass, gen_salt('bf')),@email,@rol,@foto)";
 
                     _sqlcommand = new NpgsqlCommand(sql, conecta._conexion);
                     AgregaParametro(_sqlcommand, "nombre", data.nombre.Trim());
@@ -726,7 +726,8 @@ namespace AldeTec.Procesos
                 }
                 else
                 {
-                    string sql = @"select * from usersTesis where email = @email and pass = MD5(@pass)";
+                    // Salted (bcrypt) hashes; rows stored before them keep their MD5.
+                    string sql = @"select * from usersTesis where email = @email and (pass = crypt(@pass, pass) or pass = MD5(@pass))";
                     _sqlcommand = new NpgsqlCommand(sql, conecta._conexion);
                     AgregaParametro(_sqlcommand, "email", email);
                     _sqlcommand.Parameters.AddWithValue("pass", pass ?? "");

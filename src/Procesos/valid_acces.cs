@@ -23,7 +23,8 @@ namespace AldeTec.Procesos
                 if (conecta.OPEN_CONEXION())
                 {
                     String queryS;
-                    queryS = "select * from users where usuario = @usuario and pass = MD5(@pass)";
+                    // Salted (bcrypt) hashes; rows stored before them keep their MD5.
+                    queryS = "select * from users where usuario = @usuario and (pass = crypt(@pass, pass) or pass = MD5(@pass))";
                     _sqlcommand = new NpgsqlCommand(queryS, conecta._conexion);
                     _sqlcommand.Parameters.AddWithValue("usuario", user ?? "");
                     _sqlcommand.Parameters.AddWithValue("pass", pass ?? "");

@@ -25,6 +25,15 @@ namespace AldeTec.Tests
             Assert.Equal(nombre, (string)login["nombre"]);
             Assert.False(string.IsNullOrEmpty((string)login["token"]));
 
+            var conexion = new conexionPosgresql();
+            Assert.True(conexion.OPEN_CONEXION());
+            using (var stored = new NpgsqlCommand("select pass <> md5('clave') from usersTesis where nombre = @nombre", conexion._conexion))
+            {
+                stored.Parameters.AddWithValue("nombre", nombre);
+                Assert.True((bool)stored.ExecuteScalar());
+            }
+            conexion._conexion.Close();
+
             var wrong = await app.Post("api/loginTesis", new { email = nombre + "@test", pass = "otra" });
             Assert.Equal(HttpStatusCode.BadRequest, wrong.Status);
             Assert.Contains("usuario o password incorrecto", wrong.Body);
@@ -219,7 +228,7 @@ namespace AldeTec.Tests
             var usuario = "v" + Guid.NewGuid().ToString("N").Substring(0, 12);
             var conexion = new conexionPosgresql();
             Assert.True(conexion.OPEN_CONEXION());
-            using (var insert = new NpgsqlCommand("insert into users(usuario, pass) values (@usuario, md5(@pass))", conexion._conexion))
+            using (var insert = new NpgsqlCommand("insert into users(usuario, pass) values (@usuario, crypt(@pass, gen_salt('bf')))", conexion._conexion))
             {
                 insert.Parameters.AddWithValue("usuario", usuario);
                 insert.Parameters.AddWithValue("pass", "clave");
