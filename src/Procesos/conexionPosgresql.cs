@@ -14,7 +14,7 @@ namespace AldeTec.Procesos
             try
             {
                 _conexion = new NpgsqlConnection();
-                _conexion.ConnectionString = "Username = postgres; Password = <DB_PASSWORD>; Host = localhost; Port = 5432; Database = jahamina;";
+                _conexion.ConnectionString = Environment.GetEnvironmentVariable("JAHAMINA_CONNECTION") ?? "Username = postgres; Password = <DB_PASSWORD>; Host = localhost; Port = 5432; Database = jahamina;";
                 _conexion.Open();
             }
             catch (Exception ex)

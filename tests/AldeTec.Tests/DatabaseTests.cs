@@ -223,6 +223,20 @@ namespace AldeTec.Tests
         }
 
         [Fact]
+        public void ConnectionFromTheSetting()
+        {
+            Environment.SetEnvironmentVariable("JAHAMINA_CONNECTION", "Username = postgres; Host = localhost; Port = 5432; Database = ninguna;");
+            try
+            {
+                Assert.False(new conexionPosgresql().OPEN_CONEXION());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("JAHAMINA_CONNECTION", null);
+            }
+        }
+
+        [Fact]
         public async Task TokensAreValidated()
         {
             var usuario = "v" + Guid.NewGuid().ToString("N").Substring(0, 12);
