@@ -82,7 +82,7 @@ namespace AldeTec.Procesos
                         String folderPath = dirPath + "/profiles";
                         url = "http://203.0.113.10:8080/img/" + id.ToString() + "-1.jpeg";
 
-                        foreach (var item in publi.foto)
+                        foreach (var item in publi.foto ?? new List<fotos>())
                         {
                             Stream stream = new MemoryStream(item.fot);
                             String filePath = System.IO.Path.Combine(folderPath, id.ToString() +"-"+ cont.ToString()+ ".jpeg");

@@ -58,6 +58,9 @@ namespace AldeTec.Tests
             var url = new Uri((string)entry["foto"][0]["foto"]);
             Assert.Equal(Photo1, await app.Client.GetByteArrayAsync(url.PathAndQuery));
 
+            var noPhotos = await app.Post("api/publicacion", new { titulo = "Sin fotos " + user, texto = "t", categoria = "Deportes", user });
+            Assert.Equal(HttpStatusCode.OK, noPhotos.Status);
+
             var unknown = await app.Post("api/publicacion", new { titulo, texto = "t", categoria = "NoExiste", user, foto = new[] { new { fot = Photo1 } } });
             Assert.Equal(HttpStatusCode.BadRequest, unknown.Status);
         }
