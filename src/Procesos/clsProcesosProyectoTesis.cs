@@ -684,10 +684,6 @@ namespace AldeTec.Procesos
                         throw new ArgumentException("Nombre de usuario no valido");
                     }
                     filePath = fileFullPath;
-                    using (var fileStream = new FileStream(filePath, FileMode.Create))
-                    {
-                        stream.CopyTo(fileStream);
-                    }
 
                     string sql = @"insert into usersTesis(nombre,pass,email,id_rol,foto) values(@nombre,crypt(@pass, gen_salt('bf')),@email,@rol,@foto)";
 
@@ -698,6 +694,10 @@ namespace AldeTec.Procesos
                     AgregaParametro(_sqlcommand, "rol", data.rol.ToString());
                     AgregaParametro(_sqlcommand, "foto", url);
                     _sqlcommand.ExecuteNonQuery();
+                    using (var fileStream = new FileStream(filePath, FileMode.Create))
+                    {
+                        stream.CopyTo(fileStream);
+                    }
                     estado = true;
                 }
 

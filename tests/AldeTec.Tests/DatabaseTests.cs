@@ -38,6 +38,10 @@ namespace AldeTec.Tests
             Assert.Equal(HttpStatusCode.BadRequest, wrong.Status);
             Assert.Contains("usuario o password incorrecto", wrong.Body);
 
+            var taken = await app.Post("api/Registrologin", new { email = "y" + nombre + "@test", nombre, pass = "clave", rol = 1, foto = new byte[] { 9 } });
+            Assert.Equal(HttpStatusCode.BadRequest, taken.Status);
+            Assert.Equal(new byte[] { 1, 2, 3 }, await app.Client.GetByteArrayAsync("/img/" + nombre + ".jpeg"));
+
             var noPhoto = await app.Post("api/Registrologin", new { email = "x" + nombre + "@test", nombre = "x" + nombre, pass = "clave", rol = 1 });
             Assert.Equal(HttpStatusCode.BadRequest, noPhoto.Status);
         }
