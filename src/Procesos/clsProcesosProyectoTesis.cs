@@ -37,7 +37,7 @@ namespace AldeTec.Procesos
         {
             var dirPath = Path.GetDirectoryName(typeof(Program).Assembly.Location);
             string fileName = "/google_service.json";
-            FileStream stream = new FileStream(dirPath + fileName, FileMode.Open);
+            using FileStream stream = new FileStream(dirPath + fileName, FileMode.Open);
             GoogleCredential credential = GoogleCredential.FromStream(stream).CreateScoped(SCOPES);
             var Task = credential.UnderlyingCredential.GetAccessTokenForRequestAsync();
             return Task.Result;
@@ -744,11 +744,13 @@ namespace AldeTec.Procesos
                         descripcion = "Acceso correcto";
                         UPDATE_TOKEN(email);
                     }
-                    conecta._conexion.Close();
                 }
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                descripcion = ex.Message;
+            }
+            conecta._conexion.Close();
         }
 
         private void UPDATE_TOKEN(string user)
@@ -799,6 +801,7 @@ namespace AldeTec.Procesos
             }
             catch (Exception ex)
             {
+                conecta._conexion.Close();
                 return ex.Message;
             }
             conecta._conexion.Close();

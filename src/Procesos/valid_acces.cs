@@ -38,7 +38,6 @@ namespace AldeTec.Procesos
                         this.descripcion = "Acceso correcto";
                         UPDATE_TOKEN(user);
                     }
-                    conecta._conexion.Close();
                 }
                 else
                 {
@@ -47,9 +46,11 @@ namespace AldeTec.Procesos
                     this.descripcion = "Error conexion a la Db";
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                this.descripcion = ex.Message;
             }
+            conecta._conexion.Close();
         }
 
         private void UPDATE_TOKEN(String user)
@@ -80,7 +81,7 @@ namespace AldeTec.Procesos
                 if (conecta.OPEN_CONEXION())
                 {
                     String queryS;
-                    queryS = "select * from Users where timeconexion+(5 || ' minutes')::interval >= current_time and dateconexion = current_date and tokenv = @token";
+                    queryS = "select * from Users where dateconexion+timeconexion+(5 || ' minutes')::interval >= localtimestamp and tokenv = @token";
                     _sqlcommand = new NpgsqlCommand(queryS, conecta._conexion);
                     _sqlcommand.Parameters.AddWithValue("token", TOKEN ?? "");
                     _dataReader = _sqlcommand.ExecuteReader(CommandBehavior.Default);
@@ -98,6 +99,7 @@ namespace AldeTec.Procesos
             }
             catch (Exception ex)
             {
+                conecta._conexion.Close();
                 return ex.Message;
             }
             conecta._conexion.Close();
