@@ -344,7 +344,7 @@ namespace AldeTec.Controllers
 
         [Route("api/detectimg")]
         [HttpPost]
-        public IActionResult SafeS_earch_detection([FromBody] ImagenByte imagen)
+        public IActionResult SafeSearchDetection([FromBody] ImagenByte imagen)
         {
             clsProcesosProyectoTesis tesis = new clsProcesosProyectoTesis();
             String estado = tesis.valida_tipo_de_imagen(imagen.img);
