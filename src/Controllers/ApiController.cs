@@ -192,7 +192,7 @@ namespace AldeTec.Controllers
         public IActionResult consulPublic( string usr, [FromHeader] String token)
         {
             clsProcesosProyectoTesis tesis = new clsProcesosProyectoTesis();
-            tesis.conuslta_PUBLICACION( usr);
+            tesis.consulta_PUBLICACION( usr);
 
             if (tesis.estado == true)
             {
@@ -226,7 +226,7 @@ namespace AldeTec.Controllers
         public IActionResult tendencias(string usr, [FromHeader] String token)
         {
             clsProcesosProyectoTesis tesis = new clsProcesosProyectoTesis();
-            tesis.conuslta_tendencias(usr);
+            tesis.consulta_tendencias(usr);
 
             if (tesis.estado == true)
             {
@@ -261,7 +261,7 @@ namespace AldeTec.Controllers
         public IActionResult Inbox(string usr, [FromHeader] String token)
         {
             clsProcesosProyectoTesis tesis = new clsProcesosProyectoTesis();
-            tesis.conuslta_inbox(usr);
+            tesis.consulta_inbox(usr);
 
             if (tesis.estado == true)
             {
@@ -312,7 +312,7 @@ namespace AldeTec.Controllers
         public IActionResult categoria([FromHeader] String token)
         {
             clsProcesosProyectoTesis tesis = new clsProcesosProyectoTesis();
-            tesis.conuslta_categoria();
+            tesis.consulta_categoria();
 
             if (tesis.estado == true)
             {

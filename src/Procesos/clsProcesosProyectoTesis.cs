@@ -294,7 +294,7 @@ namespace AldeTec.Procesos
             GC.Collect();
         }
 
-        public void conuslta_PUBLICACION(string usr)
+        public void consulta_PUBLICACION(string usr)
         {
             try
             {
@@ -394,7 +394,7 @@ namespace AldeTec.Procesos
             GC.Collect();
         }
 
-        public async void conuslta_tendencias(string usr)
+        public async void consulta_tendencias(string usr)
         {
             try
             {
@@ -444,7 +444,7 @@ namespace AldeTec.Procesos
             GC.Collect();
         }
 
-        public async void conuslta_inbox(string usr)
+        public async void consulta_inbox(string usr)
         {
             try
             {
@@ -543,7 +543,7 @@ namespace AldeTec.Procesos
             GC.Collect();
         }
 
-        public void conuslta_categoria()
+        public void consulta_categoria()
         {
             try
             {
