@@ -39,8 +39,7 @@ namespace AldeTec.Procesos
             string fileName = "/google_service.json";
             using FileStream stream = new FileStream(dirPath + fileName, FileMode.Open);
             GoogleCredential credential = GoogleCredential.FromStream(stream).CreateScoped(SCOPES);
-            var Task = credential.UnderlyingCredential.GetAccessTokenForRequestAsync();
-            return Task.Result;
+            return credential.UnderlyingCredential.GetAccessTokenForRequestAsync().Result;
         }
 
         public void PUBLICACION(PUBLICACION publi)
@@ -316,14 +315,14 @@ namespace AldeTec.Procesos
                     _dataadapter.Fill(_data);
                     estado = true;
                     JSON =  Newtonsoft.Json.JsonConvert.SerializeObject(_data, Newtonsoft.Json.Formatting.Indented);
-                    List<GET_PUBLICACIONES> response = Newtonsoft.Json.JsonConvert.DeserializeObject<List<GET_PUBLICACIONES>>(JSON.ToString());
+                    List<GET_PUBLICACIONES> response = Newtonsoft.Json.JsonConvert.DeserializeObject<List<GET_PUBLICACIONES>>(JSON);
 
                     _dataadapter = new NpgsqlDataAdapter(sql2, conecta._conexion);
                     _data = new DataTable();
                     _dataadapter.Fill(_data);
                     estado = true;
                     JSON = Newtonsoft.Json.JsonConvert.SerializeObject(_data, Newtonsoft.Json.Formatting.Indented);
-                    List<imag> _images = Newtonsoft.Json.JsonConvert.DeserializeObject<List<imag>>(JSON.ToString());
+                    List<imag> _images = Newtonsoft.Json.JsonConvert.DeserializeObject<List<imag>>(JSON);
 
                     foreach (var item in response)
                     {
@@ -366,7 +365,7 @@ namespace AldeTec.Procesos
                     _dataadapter.Fill(_data);
                     estado = true;
                     JSON = Newtonsoft.Json.JsonConvert.SerializeObject(_data, Newtonsoft.Json.Formatting.Indented);
-                    List<GET_PUBLICACIONES> response = Newtonsoft.Json.JsonConvert.DeserializeObject<List<GET_PUBLICACIONES>>(JSON.ToString());
+                    List<GET_PUBLICACIONES> response = Newtonsoft.Json.JsonConvert.DeserializeObject<List<GET_PUBLICACIONES>>(JSON);
 
                     _dataadapter = new NpgsqlDataAdapter(sql2, conecta._conexion);
                     AgregaParametro(_dataadapter.SelectCommand, "fk_ide", fk_ide);
@@ -374,7 +373,7 @@ namespace AldeTec.Procesos
                     _dataadapter.Fill(_data);
                     estado = true;
                     JSON = Newtonsoft.Json.JsonConvert.SerializeObject(_data, Newtonsoft.Json.Formatting.Indented);
-                    List<imag> _images = Newtonsoft.Json.JsonConvert.DeserializeObject<List<imag>>(JSON.ToString());
+                    List<imag> _images = Newtonsoft.Json.JsonConvert.DeserializeObject<List<imag>>(JSON);
 
                     foreach (var item in response)
                     {
@@ -416,14 +415,14 @@ namespace AldeTec.Procesos
                     _dataadapter.Fill(_data);
                     estado = true;
                     JSON = Newtonsoft.Json.JsonConvert.SerializeObject(_data, Newtonsoft.Json.Formatting.Indented);
-                    List<GET_PUBLICACIONES> response = Newtonsoft.Json.JsonConvert.DeserializeObject<List<GET_PUBLICACIONES>>(JSON.ToString());
+                    List<GET_PUBLICACIONES> response = Newtonsoft.Json.JsonConvert.DeserializeObject<List<GET_PUBLICACIONES>>(JSON);
 
                     _dataadapter = new NpgsqlDataAdapter(sql2, conecta._conexion);
                     _data = new DataTable();
                     _dataadapter.Fill(_data);
                     estado = true;
                     JSON = Newtonsoft.Json.JsonConvert.SerializeObject(_data, Newtonsoft.Json.Formatting.Indented);
-                    List<imag> _images = Newtonsoft.Json.JsonConvert.DeserializeObject<List<imag>>(JSON.ToString());
+                    List<imag> _images = Newtonsoft.Json.JsonConvert.DeserializeObject<List<imag>>(JSON);
 
                     foreach (var item in response)
                     {
@@ -626,14 +625,14 @@ namespace AldeTec.Procesos
                     _dataadapter.Fill(_data);
                     estado = true;
                     JSON = Newtonsoft.Json.JsonConvert.SerializeObject(_data, Newtonsoft.Json.Formatting.Indented);
-                    List<GET_PUBLICACIONES> response = Newtonsoft.Json.JsonConvert.DeserializeObject<List<GET_PUBLICACIONES>>(JSON.ToString());
+                    List<GET_PUBLICACIONES> response = Newtonsoft.Json.JsonConvert.DeserializeObject<List<GET_PUBLICACIONES>>(JSON);
 
                     _dataadapter = new NpgsqlDataAdapter(sql2, conecta._conexion);
                     _data = new DataTable();
                     _dataadapter.Fill(_data);
                     estado = true;
                     JSON = Newtonsoft.Json.JsonConvert.SerializeObject(_data, Newtonsoft.Json.Formatting.Indented);
-                    List<imag> _images = Newtonsoft.Json.JsonConvert.DeserializeObject<List<imag>>(JSON.ToString());
+                    List<imag> _images = Newtonsoft.Json.JsonConvert.DeserializeObject<List<imag>>(JSON);
 
                     foreach (var item in response)
                     {
@@ -922,8 +921,7 @@ namespace AldeTec.Procesos
                 while (cont != conteo)
                 {
                     DataRow row = _data.Rows[cont];
-                    var prueba = row.ItemArray[0].ToString();
-                    tokenArray[cont] = prueba;
+                    tokenArray[cont] = row.ItemArray[0].ToString();
                     cont++;
                 }
 
