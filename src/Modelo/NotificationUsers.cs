@@ -7,7 +7,7 @@ namespace AldeTec.Modelo
     public class body
     {
         public string token { get; set; }
-        public datas2 android { get; set; }
+        public AndroidConfig android { get; set; }
     }
 
     public class datas
@@ -17,7 +17,7 @@ namespace AldeTec.Modelo
         public string body { get; set; }
     }
 
-    public class datas2
+    public class AndroidConfig
     {
         public datas notification { get; set; }
 

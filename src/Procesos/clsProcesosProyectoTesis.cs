@@ -813,10 +813,10 @@ namespace AldeTec.Procesos
         {
             try
             {
-                var dirPath2 = System.IO.Path.GetDirectoryName(typeof(Program).Assembly.Location);
+                var dirPath = System.IO.Path.GetDirectoryName(typeof(Program).Assembly.Location);
                 string fileName = "/google_vision.json";
 
-                Environment.SetEnvironmentVariable("GOOGLE_APPLICATION_CREDENTIALS", dirPath2 + fileName);
+                Environment.SetEnvironmentVariable("GOOGLE_APPLICATION_CREDENTIALS", dirPath + fileName);
 
                 var image = Google.Cloud.Vision.V1.Image.FromBytes(imagen);
           
@@ -861,18 +861,18 @@ namespace AldeTec.Procesos
 
                 foreach (var item in tokenArray)
                 {
-                    NotificationUsers objeto1 = new NotificationUsers();
+                    NotificationUsers notificacion = new NotificationUsers();
                     datas data = new datas();
-                    datas2 data2 = new datas2();
-                    body body1 = new body();
-                    body1.token = item;
-                    objeto1.message = body1;
+                    AndroidConfig android = new AndroidConfig();
+                    body mensaje = new body();
+                    mensaje.token = item;
+                    notificacion.message = mensaje;
                     data.image = imagen;
                     data.title = titulo;
                     data.body = cuerpo;
-                    data2.notification = data;
-                    objeto1.message.android = data2;
-                    JSON = Newtonsoft.Json.JsonConvert.SerializeObject(objeto1);
+                    android.notification = data;
+                    notificacion.message.android = android;
+                    JSON = Newtonsoft.Json.JsonConvert.SerializeObject(notificacion);
                     var client = new RestClient(Environment.GetEnvironmentVariable("FCM_URL") ?? "https://fcm.googleapis.com/v1/projects/YOUR_FIREBASE_PROJECT_ID/messages:send");
                     client.Timeout = 15000;
                     var request = new RestRequest(Method.POST);
