@@ -11,7 +11,7 @@ namespace AldeTec.Procesos
         NpgsqlCommand _sqlcommand;
         NpgsqlDataReader _dataReader;
         public bool estado;
-        public String toke;
+        public String token;
         public String descripcion;
 
         public void login_valid(String user, String pass)
@@ -34,7 +34,7 @@ namespace AldeTec.Procesos
                     {
                         _dataReader.Close();
                         this.estado = true;
-                        this.toke = System.Guid.NewGuid().ToString();
+                        this.token = System.Guid.NewGuid().ToString();
                         this.descripcion = "Acceso correcto";
                         UPDATE_TOKEN(user);
                     }
@@ -42,7 +42,7 @@ namespace AldeTec.Procesos
                 else
                 {
                     this.estado = false;
-                    this.toke = "";
+                    this.token = "";
                     this.descripcion = "Error conexion a la Db";
                 }
             }
@@ -60,14 +60,14 @@ namespace AldeTec.Procesos
                 String queryS;
                 queryS = "update Users set timeconexion = current_time,dateconexion = current_date,tokenV = @token where usuario = @usuario";
                 _sqlcommand = new NpgsqlCommand(queryS, conecta._conexion);
-                _sqlcommand.Parameters.AddWithValue("token", this.toke ?? "");
+                _sqlcommand.Parameters.AddWithValue("token", this.token ?? "");
                 _sqlcommand.Parameters.AddWithValue("usuario", user ?? "");
                 _sqlcommand.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
                 this.estado = false;
-                this.toke = "";
+                this.token = "";
                 this.descripcion = ex.Message;
             }
         }

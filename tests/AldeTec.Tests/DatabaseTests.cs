@@ -262,7 +262,7 @@ namespace AldeTec.Tests
             Assert.False(acces.estado);
             acces.login_valid(usuario, "clave");
             Assert.True(acces.estado);
-            Assert.Equal("TRUE", new valid_acces().VALIDA_TOKEN(acces.toke));
+            Assert.Equal("TRUE", new valid_acces().VALIDA_TOKEN(acces.token));
             Assert.Equal("Token invalido", new valid_acces().VALIDA_TOKEN(Guid.NewGuid().ToString()));
 
             var (_, login) = await app.NewUser();
