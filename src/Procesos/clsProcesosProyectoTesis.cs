@@ -32,6 +32,7 @@ namespace AldeTec.Procesos
         public string JSON;
         private static readonly string MESSAGING_SCOPE = "https://www.googleapis.com/auth/firebase.messaging";
         private static readonly string[] SCOPES = { MESSAGING_SCOPE };
+        private static readonly string INBOX_DEL_TOKEN = "select ide from inbox where ide = @ide and usr_id_inbox = (select ide from userstesis where tokenv = @token)";
 
         public string GetAccessToken()
         {
@@ -964,7 +965,7 @@ namespace AldeTec.Procesos
                 }
                 else
                 {
-                    VALIDA_PROPIETARIO("select ide from inbox where ide = @ide and usr_id_inbox = (select ide from userstesis where tokenv = @token)", id_sms, token);
+                    VALIDA_PROPIETARIO(INBOX_DEL_TOKEN, id_sms, token);
                     string sql = @"UPDATE inbox SET leido = 'S' WHERE ide = @id_sms";
                     _sqlcommand = new NpgsqlCommand(sql, conecta._conexion);
                     AgregaParametro(_sqlcommand, "id_sms", id_sms);
@@ -994,7 +995,7 @@ namespace AldeTec.Procesos
                 }
                 else
                 {
-                    VALIDA_PROPIETARIO("select ide from inbox where ide = @ide and usr_id_inbox = (select ide from userstesis where tokenv = @token)", id_sms, token);
+                    VALIDA_PROPIETARIO(INBOX_DEL_TOKEN, id_sms, token);
                     string sql = @"delete from inbox WHERE ide = @id_sms";
                     _sqlcommand = new NpgsqlCommand(sql, conecta._conexion);
                     AgregaParametro(_sqlcommand, "id_sms", id_sms);
